@@ -53,7 +53,6 @@ namespace BELTENIA
 
         public static void UnBindMouseHook_DbClick_TZWZ()
         {
-            Comm.Mousehook = new MouseHook();
             Comm.Mousehook.UnMouseHook();
             Comm.Mousehook.OnMouseDbClick_TZWZ -= new MouseEventHandler(EventHandlerFun.MouseHook_DbClick_TZWZ);
         }

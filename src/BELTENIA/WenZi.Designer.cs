@@ -1,3 +1,5 @@
+using Utilities;
+
 namespace BELTENIA
 {
     partial class WenZi
@@ -69,6 +71,7 @@ namespace BELTENIA
             this.Name = ResourceStrings.dr(568);
             this.Text = ResourceStrings.dr(572);
             this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.FormWenZi_KeyDown);
+            this.Click += new System.EventHandler(this.FormWenZi_Click);
             this.ResumeLayout(false);
             this.PerformLayout();
 

@@ -143,7 +143,7 @@ namespace Licensing
 				string hg = GetLicenseMarker();
 				// A non-empty marker that differs from resource string 612 replaces the hardware
 				// key in the request.
-				if (hg != null && hg.Length > 0 && hg != Utilities.ResourceStrings.GetString(612)) gk = Encoding.Unicode.GetBytes(hg);
+				if (hg != null && hg.Length > 0 && hg != Utilities.ResourceStrings.dr(612)) gk = Encoding.Unicode.GetBytes(hg);
 				byte[] rw = BitConverter.GetBytes(x.Length);
 				// Request layout: [0]=0, [1..8] nonce, [9] key length in bytes, [10..13] payload
 				// length, [14..] key, then payload. A 29-character key is 58 UTF-16 bytes, so a
@@ -283,7 +283,7 @@ namespace Licensing
 				byte[] @in = Encoding.Unicode.GetBytes(BuildKeyTertiary(true, true, true, true, true, true, true));
 
 				string @is = GetLicenseMarker();
-				if (@is != null && @is.Length > 0 && @is != Utilities.ResourceStrings.GetString(612)) @in = Encoding.Unicode.GetBytes(@is);
+				if (@is != null && @is.Length > 0 && @is != Utilities.ResourceStrings.dr(612)) @in = Encoding.Unicode.GetBytes(@is);
 
 				byte[] ls = Encoding.Unicode.GetBytes(Environment.MachineName);
 				// Request layout: [0]=0, [1..8] nonce, [9] key length, key, then a length byte and
@@ -428,7 +428,7 @@ namespace Licensing
 					if (y == null) y = new LicenseData();
 					// Parts are joined with resource string 72 but split on a backslash above, so
 					// the two must agree for a record to read back.
-					y.CompanyName = ProtectedLicenseProvider.licenseKey + Utilities.ResourceStrings.GetString(72) + ProtectedLicenseProvider.licenseOwner + Utilities.ResourceStrings.GetString(72) + ProtectedLicenseProvider.licenseProduct;
+					y.CompanyName = ProtectedLicenseProvider.licenseKey + Utilities.ResourceStrings.dr(72) + ProtectedLicenseProvider.licenseOwner + Utilities.ResourceStrings.dr(72) + ProtectedLicenseProvider.licenseProduct;
 					y.ContactEmail = System.Convert.ToBase64String(System.Text.Encoding.Unicode.GetBytes(ProtectedLicenseProvider.cachedSystemId));
 					ProtectedLicenseProvider.SaveLicense(ref y, typeof(ProtectedLicenseProvider), false, s);
 				}
@@ -532,7 +532,7 @@ namespace Licensing
 					if (s.MaxActivations - mismatches < 0)
 					{
 						expected = GetLicenseMarker();
-						if (s.DefaultTitle == expected && expected != Utilities.ResourceStrings.GetString(612)) mismatches = 0;
+						if (s.DefaultTitle == expected && expected != Utilities.ResourceStrings.dr(612)) mismatches = 0;
 					}
 				}
 			}
@@ -555,7 +555,7 @@ namespace Licensing
 			{
 				string y = LicenseConstants.FieldKeyLj;
 				string @as = LicenseConstants.FieldKeyLl;
-				string by = x + Utilities.ResourceStrings.GetString(72);
+				string by = x + Utilities.ResourceStrings.dr(72);
 
 				Microsoft.Win32.RegistryKey db = null;
 				db = Microsoft.Win32.Registry.CurrentUser;
@@ -570,7 +570,7 @@ namespace Licensing
 				if (de != null)
 				{
 					LicenseData @do = new LicenseData();
-					@do.TryLoadEncrypted((string)de.GetValue(Utilities.ResourceStrings.GetString(616)), ProtectedLicenseProvider.SecretKey, ProtectedLicenseProvider.InitVector);
+					@do.TryLoadEncrypted((string)de.GetValue(Utilities.ResourceStrings.dr(616)), ProtectedLicenseProvider.SecretKey, ProtectedLicenseProvider.InitVector);
 					if (e == null) e = @do;
 					if (@do.MachineCode > e.MachineCode) e = @do;
 				}
@@ -585,10 +585,10 @@ namespace Licensing
 			if (x != null && x.Length > 0) y = x;
 			try
 			{
-				if (Utilities.ResourceStrings.GetCodeBase(s.Assembly).ToString().Length > 0 && System.IO.File.Exists(Utilities.ResourceStrings.GetCodeBase(s.Assembly).ToString()))
+				if (Utilities.ResourceStrings.GetLocation(s.Assembly).ToString().Length > 0 && System.IO.File.Exists(Utilities.ResourceStrings.GetLocation(s.Assembly).ToString()))
 				{
 					LicenseData @as = new LicenseData();
-					string by = TryReadFile(System.IO.Path.GetDirectoryName(Utilities.ResourceStrings.GetCodeBase(s.Assembly).ToString()), y);
+					string by = TryReadFile(System.IO.Path.GetDirectoryName(Utilities.ResourceStrings.GetLocation(s.Assembly).ToString()), y);
 					if (by != null && by.Length > 0)
 					{
 						@as.TryLoadEncrypted(by, ProtectedLicenseProvider.SecretKey, ProtectedLicenseProvider.InitVector);
@@ -615,8 +615,8 @@ namespace Licensing
 				{
 					try
 					{
-						if (de.IsReady && de.DriveFormat == Utilities.ResourceStrings.GetString(620))
-							if (de.DriveType.ToString().ToUpper() == Utilities.ResourceStrings.GetString(624))
+						if (de.IsReady && de.DriveFormat == Utilities.ResourceStrings.dr(620))
+							if (de.DriveType.ToString().ToUpper() == Utilities.ResourceStrings.dr(624))
 								LoadFromDrives(de.Name, y, db, ref e);
 					}
 					catch { }
@@ -642,7 +642,7 @@ namespace Licensing
 					@as++;
 					if (@as > 90) @as = 65;
 
-					string[] db = System.IO.Directory.GetDirectories(e, System.Text.Encoding.ASCII.GetString(new byte[] { @as }) + Utilities.ResourceStrings.GetString(628));
+					string[] db = System.IO.Directory.GetDirectories(e, System.Text.Encoding.ASCII.GetString(new byte[] { @as }) + Utilities.ResourceStrings.dr(628));
 					if (db != null && db.Length > 0)
 					{
 						try
@@ -707,13 +707,13 @@ namespace Licensing
 				try
 				{
 					string by = LicenseConstants.FieldKeyLj;
-					string db = ProtectedLicenseProvider.LicenseHint + Utilities.ResourceStrings.GetString(72);
+					string db = ProtectedLicenseProvider.LicenseHint + Utilities.ResourceStrings.dr(72);
 					// Creates the key if absent, then reopens it writable, because a read-only
 					// handle can't take SetValue.
 					Microsoft.Win32.RegistryKey de = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(by + db, false);
 					if (de == null) de = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(by + db);
 					de = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(by + db, true);
-					if (de != null) { string @do = e.Serialize(ProtectedLicenseProvider.SecretKey, ProtectedLicenseProvider.InitVector); de.SetValue(Utilities.ResourceStrings.GetString(616), @do); de.Close(); }
+					if (de != null) { string @do = e.Serialize(ProtectedLicenseProvider.SecretKey, ProtectedLicenseProvider.InitVector); de.SetValue(Utilities.ResourceStrings.dr(616), @do); de.Close(); }
 				}
 				catch { }
 			}
@@ -721,18 +721,18 @@ namespace Licensing
 			try
 			{
 				string gk = LicenseConstants.FieldKeyLj;
-				string hg = @as + Utilities.ResourceStrings.GetString(72);
+				string hg = @as + Utilities.ResourceStrings.dr(72);
 				Microsoft.Win32.RegistryKey @if = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(gk + hg, false);
 				if (@if == null) @if = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(gk + hg);
 				@if = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(gk + hg, true);
-				if (@if != null) { string @in = e.Serialize(ProtectedLicenseProvider.SecretKey, ProtectedLicenseProvider.InitVector); @if.SetValue(Utilities.ResourceStrings.GetString(616), @in); @if.Close(); }
+				if (@if != null) { string @in = e.Serialize(ProtectedLicenseProvider.SecretKey, ProtectedLicenseProvider.InitVector); @if.SetValue(Utilities.ResourceStrings.dr(616), @in); @if.Close(); }
 			}
 			catch { }
 			try
 			{
-				if (Utilities.ResourceStrings.GetCodeBase(s.Assembly).ToString().Length > 0 && System.IO.File.Exists(Utilities.ResourceStrings.GetCodeBase(s.Assembly).ToString()))
+				if (Utilities.ResourceStrings.GetLocation(s.Assembly).ToString().Length > 0 && System.IO.File.Exists(Utilities.ResourceStrings.GetLocation(s.Assembly).ToString()))
 				{
-					ProtectedLicenseProvider.TryWriteRecord(System.IO.Path.GetDirectoryName(Utilities.ResourceStrings.GetCodeBase(s.Assembly).ToString()), @as, e.Serialize(ProtectedLicenseProvider.SecretKey, ProtectedLicenseProvider.InitVector));
+					ProtectedLicenseProvider.TryWriteRecord(System.IO.Path.GetDirectoryName(Utilities.ResourceStrings.GetLocation(s.Assembly).ToString()), @as, e.Serialize(ProtectedLicenseProvider.SecretKey, ProtectedLicenseProvider.InitVector));
 				}
 			}
 			catch { }
@@ -752,8 +752,8 @@ namespace Licensing
 				{
 					try
 					{
-						if (pn.IsReady && pn.DriveFormat == Utilities.ResourceStrings.GetString(620))
-							if (pn.DriveType.ToString().ToUpper() == Utilities.ResourceStrings.GetString(624))
+						if (pn.IsReady && pn.DriveFormat == Utilities.ResourceStrings.dr(620))
+							if (pn.DriveType.ToString().ToUpper() == Utilities.ResourceStrings.dr(624))
 								SaveToDrives(pn.Name, @as, ls, @is);
 					}
 					catch { }
@@ -786,7 +786,7 @@ namespace Licensing
 					@as++;
 					if (@as > 90) @as = 65;
 
-					string[] db = System.IO.Directory.GetDirectories(e, System.Text.Encoding.ASCII.GetString(new byte[] { @as }) + Utilities.ResourceStrings.GetString(628));
+					string[] db = System.IO.Directory.GetDirectories(e, System.Text.Encoding.ASCII.GetString(new byte[] { @as }) + Utilities.ResourceStrings.dr(628));
 					if (db != null && db.Length > 0)
 					{
 						try

@@ -8,6 +8,10 @@ using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.ServiceModel;
 using System.Text;
+using Notifications;
+using ProtectionRuntime;
+using Resources;
+using Utilities;
 
 namespace Licensing {
 	internal partial class ProtectedLicenseProvider : LicenseProvider {
@@ -28,11 +32,11 @@ namespace Licensing {
 			if (!LicenseRuntime.Initialized && refreshTimer == null) {
 				lastCheck = DateTime.Now;
 				refreshTimer = new System.Timers.Timer(15000d);
-				refreshTimer.Elapsed += new System.Timers.ElapsedEventHandler(OnRefreshTimer);
+				refreshTimer.Elapsed += new System.Timers.ElapsedEventHandler(OnClockTick);
 				refreshTimer.Enabled = true;
 			}
 			LicenseRuntime.Initialized = true;
-			UpdateStatus(false);
+			CheckLicense(false);
 			if (!(useLicenseKey | createRequest | confirmRequest | verifyData | loadResourceData)) {
 				try {
 					if (LicenseCache[type.Assembly.FullName] != null) {
@@ -61,7 +65,7 @@ namespace Licensing {
 			}
 
 			settings = new LicenseData2();
-			BinaryReader reader = new BinaryReader(Type.GetTypeFromHandle(TypeHandles.Resolve(33554462)).Assembly.GetManifestResourceStream(ResourceStrings.Get(636)));
+			BinaryReader reader = new BinaryReader(Type.GetTypeFromHandle(TypeHandles.Resolve(33554462)).Assembly.GetManifestResourceStream(ResourceStrings.dr(636)));
 			reader.BaseStream.Position = 0L;
 			decrypted = new byte[0];
 			raw = reader.ReadBytes((int)reader.BaseStream.Length);
@@ -78,13 +82,13 @@ namespace Licensing {
 				try {
 					BuildLicenseKey(true);
 					LicenseData request = null;
-					ReadRegistryData(ref request, null, true);
-					ReadStoreData(ref request, type, null);
-					ReadFileData(ref request, null, true);
+					LoadStoredLicense(ref request, null, true);
+					LoadFromFiles(ref request, type, null);
+					LoadFromAppData(ref request, null, true);
 					if (request == null) request = new LicenseData();
 					SeedRandom(Environment.TickCount);
 					request.GraceDays = NextIntInRange(10000000, 2147483646);
-					SaveData(ref request, type, true, null);
+					SaveLicense(ref request, type, true, null);
 					SymmetricAlgorithm algorithm = ResourceStrings.CreateCipher();
 					algorithm.Mode = CipherMode.CBC;
 					ICryptoTransform encryptor = algorithm.CreateEncryptor(SecretKey, InitVector);
@@ -92,7 +96,7 @@ namespace Licensing {
 					CryptoStream stream = new CryptoStream(output, encryptor, CryptoStreamMode.Write);
 					byte[] plain;
 					if (requestCode.Length > 0) plain = Encoding.ASCII.GetBytes(requestCode + request.GraceDays.ToString());
-					else plain = Encoding.ASCII.GetBytes(GetHardwareId(true, true, true, true, true, true) + request.GraceDays.ToString());
+					else plain = Encoding.ASCII.GetBytes(BuildKey(true, true, true, true, true, true) + request.GraceDays.ToString());
 					stream.Write(plain, 0, plain.Length);
 					stream.FlushFinalBlock();
 					decrypted = output.ToArray();
@@ -111,9 +115,9 @@ namespace Licensing {
 				try {
 					BuildLicenseKey(true);
 					LicenseData request = null;
-					ReadRegistryData(ref request, null, true);
-					ReadStoreData(ref request, type, null);
-					ReadFileData(ref request, null, true);
+					LoadStoredLicense(ref request, null, true);
+					LoadFromFiles(ref request, type, null);
+					LoadFromAppData(ref request, null, true);
 					if (request.GraceDays == 0) return new LicenseInstance(this, "");
 					byte[] code = Convert.FromBase64String(requestCode);
 					SymmetricAlgorithm algorithm = ResourceStrings.CreateCipher();
@@ -129,7 +133,7 @@ namespace Licensing {
 					string text = Encoding.Unicode.GetString(decrypted, 0, decrypted.Length);
 					if (text != null && text.Length > 0 && text.IndexOf(request.GraceDays.ToString()) >= 0) {
 						request.GraceDays = 0;
-						SaveData(ref request, type, true, null);
+						SaveLicense(ref request, type, true, null);
 						KeyPrefix = savedPrefix;
 						return new LicenseInstance(this, "");
 					}
@@ -222,7 +226,7 @@ namespace Licensing {
 				settings.AllowBackup = false;
 				settings.AllowClockRollback = false;
 				settings.ShowNag = false;
-				settings.ProductName = ResourceStrings.Get(632);
+				settings.ProductName = ResourceStrings.dr(632);
 				settings.ProductVersion = string.Empty;
 				settings.ShowExpiryWarning = false;
 			} catch {
@@ -260,16 +264,16 @@ namespace Licensing {
 					LicenseData secondFileCopy = null;
 					ulong counter = 0ul;
 					bool resave = false;
-					ReadRegistryData(ref usage, LicenseConstants.FieldKeyLj, true);
+					LoadStoredLicense(ref usage, LicenseConstants.FieldKeyLj, true);
 					if (usage != null) counter = usage.MachineCode;
-					ReadRegistryData(ref registryCopy, LicenseConstants.FieldKeyLl, true);
+					LoadStoredLicense(ref registryCopy, LicenseConstants.FieldKeyLl, true);
 					if (registryCopy != null && registryCopy.MachineCode > counter) {
 						resave = true;
 						usage = registryCopy;
 						counter = usage.MachineCode;
 					}
-					ReadFileData(ref fileCopy, LicenseConstants.FieldKeyLm, true);
-					ReadFileData(ref secondFileCopy, LicenseConstants.FieldKeyLn, true);
+					LoadFromAppData(ref fileCopy, LicenseConstants.FieldKeyLm, true);
+					LoadFromAppData(ref secondFileCopy, LicenseConstants.FieldKeyLn, true);
 					if (secondFileCopy != null) {
 						if (fileCopy == null) {
 							fileCopy = secondFileCopy;
@@ -279,8 +283,8 @@ namespace Licensing {
 						}
 					}
 					if (fileCopy != null && fileCopy.MachineCode > counter) usage = fileCopy;
-					ReadStoreData(ref usage, type, null);
-					if (resave) SaveData(ref usage, type, true, null);
+					LoadFromFiles(ref usage, type, null);
+					if (resave) SaveLicense(ref usage, type, true, null);
 					if (usage == null) usage = new LicenseData();
 					if (rngStateA == 0u && usage.GraceDays > 0) {
 						LicenseRuntime.GetInstance().SetStatus(LicenseError.ActivationPending);
@@ -318,7 +322,7 @@ namespace Licensing {
 					}
 					try {
 						if (savedKey.Length == 0) {
-							string name = ToHexHash(ResourceStrings.Get(668));
+							string name = ToHexHash(ResourceStrings.dr(668));
 							string licensePath = GetLicenseFilePath(name);
 							string tempPath = GetTempLicensePath(name);
 							string cachePath = GetLicenseCachePath(name);
@@ -327,7 +331,7 @@ namespace Licensing {
 								try {
 									if (File.Exists(cachePath)) {
 										string[] lines = File.ReadAllLines(cachePath);
-										if (lines != null && lines.Length == 2 && File.Exists(lines[0]) && Convert.ToBase64String(ResourceStrings.ComputeHash(File.ReadAllBytes(lines[0]))) != lines[1]) usable = false;
+										if (lines != null && lines.Length == 2 && File.Exists(lines[0]) && Convert.ToBase64String(ResourceStrings.dn(File.ReadAllBytes(lines[0]))) != lines[1]) usable = false;
 									}
 								} catch {
 								}
@@ -382,7 +386,7 @@ namespace Licensing {
 									if (keyLicense.AllowOffline && context != null && context.UsageMode == LicenseUsageMode.Runtime) keyLicense.AllowExtension = false;
 									if (keyLicense.AllowExtension) {
 										bool hardwareFlag = false;
-										if (!CheckHardware(keyLicense.MaxActivations, keyLicense, ref hardwareFlag, ref hardwareFlag, ref hardwareFlag, ref hardwareFlag, ref hardwareFlag, ref hardwareFlag)) {
+										if (!ValidateKeyPattern(keyLicense.MaxActivations, keyLicense, ref hardwareFlag, ref hardwareFlag, ref hardwareFlag, ref hardwareFlag, ref hardwareFlag, ref hardwareFlag)) {
 											hardwareFailed = true;
 											keyValid = false;
 											LicenseRuntime.GetInstance().SetFileStatus(LicenseError.HardwareMismatch);
@@ -414,7 +418,7 @@ namespace Licensing {
 												string entryValue = entries.Value.ToString();
 												if (entryKey == LicenseConstants.FieldKeyLp) {
 													string ownerValue = GetAssemblyAttribute(ownerType.Assembly, Type.GetTypeFromHandle(TypeHandles.Resolve(16777456)));
-													if (entryValue.Contains(ResourceStrings.Get(628))) entryValue = entryValue.Substring(0, entryValue.IndexOf(ResourceStrings.Get(628)));
+													if (entryValue.Contains(ResourceStrings.dr(628))) entryValue = entryValue.Substring(0, entryValue.IndexOf(ResourceStrings.dr(628)));
 													if (ownerValue.IndexOf(entryValue) != 0) matches = false;
 												} else if (entryKey == LicenseConstants.FieldKeyLq) {
 													if (GetAssemblyAttribute(loaded[index], Type.GetTypeFromHandle(TypeHandles.Resolve(16777233))) != entryValue) matches = false;
@@ -449,8 +453,8 @@ namespace Licensing {
 										bool accepted = false;
 										if (keyLicense.ShowExpiryWarning) {
 											string reply = "";
-											accepted = ValidateWithService(SecretKey, InitVector, keyLicense, settings, ref error, false, true, out reply, SecurityMode.None, null);
-										} else accepted = ValidateWithServer(SecretKey, InitVector, licenseData, keyLicense, settings, ref error, false);
+											accepted = TryActivateOverService(SecretKey, InitVector, keyLicense, settings, ref error, false, true, out reply, SecurityMode.None, null);
+										} else accepted = TryActivateLocal(SecretKey, InitVector, licenseData, keyLicense, settings, ref error, false);
 										if (!accepted) {
 											LicenseRuntime.GetInstance().SetFileStatus(error);
 											serverError = error;
@@ -561,7 +565,7 @@ namespace Licensing {
 										if (keyLicense.AllowOffline && context != null && context.UsageMode == LicenseUsageMode.Runtime) keyLicense.AllowExtension = false;
 										if (keyLicense.AllowExtension) {
 											bool hardwareFlag = false;
-											if (!CheckHardware(keyLicense.MaxActivations, keyLicense, ref hardwareFlag, ref hardwareFlag, ref hardwareFlag, ref hardwareFlag, ref hardwareFlag, ref hardwareFlag)) {
+											if (!ValidateKeyPattern(keyLicense.MaxActivations, keyLicense, ref hardwareFlag, ref hardwareFlag, ref hardwareFlag, ref hardwareFlag, ref hardwareFlag, ref hardwareFlag)) {
 												LicenseRuntime.GetInstance().SetAssemblyStatus(LicenseError.HardwareMismatch);
 												accepted = false;
 												hardwareFailed = true;
@@ -593,7 +597,7 @@ namespace Licensing {
 													string entryValue = entries.Value.ToString();
 													if (entryKey == LicenseConstants.FieldKeyLp) {
 														string ownerValue = GetAssemblyAttribute(ownerType.Assembly, Type.GetTypeFromHandle(TypeHandles.Resolve(16777456)));
-														if (entryValue.Contains(ResourceStrings.Get(628))) entryValue = entryValue.Substring(0, entryValue.IndexOf(ResourceStrings.Get(628)));
+														if (entryValue.Contains(ResourceStrings.dr(628))) entryValue = entryValue.Substring(0, entryValue.IndexOf(ResourceStrings.dr(628)));
 														if (ownerValue.IndexOf(entryValue) != 0) matches = false;
 													} else if (entryKey == LicenseConstants.FieldKeyLq) {
 														if (GetAssemblyAttribute(loaded[index], Type.GetTypeFromHandle(TypeHandles.Resolve(16777233))) != entryValue) matches = false;
@@ -628,8 +632,8 @@ namespace Licensing {
 											bool confirmed = false;
 											if (keyLicense.ShowExpiryWarning) {
 												string reply = "";
-												confirmed = ValidateWithService(SecretKey, InitVector, keyLicense, settings, ref error, false, true, out reply, SecurityMode.None, null);
-											} else confirmed = ValidateWithServer(SecretKey, InitVector, keyRaw, keyLicense, settings, ref error, false);
+												confirmed = TryActivateOverService(SecretKey, InitVector, keyLicense, settings, ref error, false, true, out reply, SecurityMode.None, null);
+											} else confirmed = TryActivateLocal(SecretKey, InitVector, keyRaw, keyLicense, settings, ref error, false);
 											if (!confirmed) {
 												LicenseRuntime.GetInstance().SetAssemblyStatus(error);
 												serverError = error;
@@ -755,8 +759,8 @@ namespace Licensing {
 						for (int index = 0; index < candidates.Count; index++) {
 							try {
 								string resourceName = settings.LicenseFileName.Replace(LicenseConstants.FieldKeyMx, LicenseConstants.FieldKeyMy);
-								if (resourceName != null && resourceName.Contains(ResourceStrings.Get(72))) {
-									int separator = resourceName.LastIndexOf(ResourceStrings.Get(72));
+								if (resourceName != null && resourceName.Contains(ResourceStrings.dr(72))) {
+									int separator = resourceName.LastIndexOf(ResourceStrings.dr(72));
 									if (separator + 1 < resourceName.Length) resourceName = resourceName.Substring(separator + 1);
 								}
 								string[] names = ((Assembly)candidates[index]).GetManifestResourceNames();
@@ -794,7 +798,7 @@ namespace Licensing {
 													if (resourceLicense.AllowOffline && context != null && context.UsageMode == LicenseUsageMode.Runtime) resourceLicense.AllowExtension = false;
 													if (resourceLicense.AllowExtension) {
 														bool hardwareFlag = false;
-														if (!CheckHardware(resourceLicense.MaxActivations, resourceLicense, ref hardwareFlag, ref hardwareFlag, ref hardwareFlag, ref hardwareFlag, ref hardwareFlag, ref hardwareFlag)) {
+														if (!ValidateKeyPattern(resourceLicense.MaxActivations, resourceLicense, ref hardwareFlag, ref hardwareFlag, ref hardwareFlag, ref hardwareFlag, ref hardwareFlag, ref hardwareFlag)) {
 															LicenseRuntime.GetInstance().SetAssemblyStatus(LicenseError.HardwareMismatch);
 															hardwareFailed = true;
 															accepted = false;
@@ -819,7 +823,7 @@ namespace Licensing {
 															string entryValue = entries.Value.ToString();
 															if (entryKey == LicenseConstants.FieldKeyLp) {
 																string ownerValue = GetAssemblyAttribute(ownerType.Assembly, Type.GetTypeFromHandle(TypeHandles.Resolve(16777456)));
-																if (entryValue.Contains(ResourceStrings.Get(628))) entryValue = entryValue.Substring(0, entryValue.IndexOf(ResourceStrings.Get(628)));
+																if (entryValue.Contains(ResourceStrings.dr(628))) entryValue = entryValue.Substring(0, entryValue.IndexOf(ResourceStrings.dr(628)));
 																if (ownerValue.IndexOf(entryValue) != 0) license = null;
 															} else if (entryKey == LicenseConstants.FieldKeyLq) {
 																if (GetAssemblyAttribute((Assembly)candidates[index], Type.GetTypeFromHandle(TypeHandles.Resolve(16777233))) != entryValue) license = null;
@@ -845,8 +849,8 @@ namespace Licensing {
 														bool confirmed = false;
 														if (resourceLicense.ShowExpiryWarning) {
 															string reply = "";
-															confirmed = ValidateWithService(SecretKey, InitVector, resourceLicense, settings, ref error, false, true, out reply, SecurityMode.None, null);
-														} else confirmed = ValidateWithServer(SecretKey, InitVector, resourceRaw, resourceLicense, settings, ref error, false);
+															confirmed = TryActivateOverService(SecretKey, InitVector, resourceLicense, settings, ref error, false, true, out reply, SecurityMode.None, null);
+														} else confirmed = TryActivateLocal(SecretKey, InitVector, resourceRaw, resourceLicense, settings, ref error, false);
 														if (!confirmed) {
 															LicenseRuntime.GetInstance().SetAssemblyStatus(error);
 															serverError = error;
@@ -940,16 +944,16 @@ namespace Licensing {
 						LicenseRuntime.GetInstance().SetFileStatus(LicenseError.LicenseNotFound);
 						ArrayList folders = new ArrayList();
 						try {
-							if (File.Exists(GetHostAssemblyPath())) {
-								folders.Add(Path.GetDirectoryName(GetHostAssemblyPath()) + ResourceStrings.Get(72));
+							if (File.Exists(GetExecutablePath())) {
+								folders.Add(Path.GetDirectoryName(GetExecutablePath()) + ResourceStrings.dr(72));
 							} else if (ResourceStrings.GetLocation(type.Assembly).ToString().Length > 0 && File.Exists(ResourceStrings.GetLocation(type.Assembly).ToString())) {
-								folders.Add(Path.GetDirectoryName(ResourceStrings.GetLocation(type.Assembly).ToString()) + ResourceStrings.Get(72));
+								folders.Add(Path.GetDirectoryName(ResourceStrings.GetLocation(type.Assembly).ToString()) + ResourceStrings.dr(72));
 							}
 						} catch {
 						}
 						try {
-							if (File.Exists(GetHostAssemblyPath()) && ResourceStrings.GetLocation(type.Assembly).ToString().Length > 0 && File.Exists(ResourceStrings.GetLocation(type.Assembly).ToString()) && Path.GetDirectoryName(GetHostAssemblyPath()).ToString() != Path.GetDirectoryName(ResourceStrings.GetLocation(type.Assembly).ToString()).ToString()) {
-								folders.Add(Path.GetDirectoryName(ResourceStrings.GetLocation(type.Assembly).ToString()) + ResourceStrings.Get(72));
+							if (File.Exists(GetExecutablePath()) && ResourceStrings.GetLocation(type.Assembly).ToString().Length > 0 && File.Exists(ResourceStrings.GetLocation(type.Assembly).ToString()) && Path.GetDirectoryName(GetExecutablePath()).ToString() != Path.GetDirectoryName(ResourceStrings.GetLocation(type.Assembly).ToString()).ToString()) {
+								folders.Add(Path.GetDirectoryName(ResourceStrings.GetLocation(type.Assembly).ToString()) + ResourceStrings.dr(72));
 							}
 						} catch {
 						}
@@ -962,29 +966,29 @@ namespace Licensing {
 						} catch {
 						}
 						try {
-							if (AppDomain.CurrentDomain.GetData(ResourceStrings.Get(660)) != null) {
-								string dataFolder = AppDomain.CurrentDomain.GetData(ResourceStrings.Get(660)).ToString();
-								if (Directory.Exists(dataFolder)) folders.Add(dataFolder + ResourceStrings.Get(72));
+							if (AppDomain.CurrentDomain.GetData(ResourceStrings.dr(660)) != null) {
+								string dataFolder = AppDomain.CurrentDomain.GetData(ResourceStrings.dr(660)).ToString();
+								if (Directory.Exists(dataFolder)) folders.Add(dataFolder + ResourceStrings.dr(72));
 							}
 						} catch {
 						}
 						try {
-							if (AppDomain.CurrentDomain.GetData(ResourceStrings.Get(664)) != null) {
-								string dataFolder = AppDomain.CurrentDomain.GetData(ResourceStrings.Get(664)).ToString();
-								if (Directory.Exists(dataFolder)) folders.Add(dataFolder + ResourceStrings.Get(72));
+							if (AppDomain.CurrentDomain.GetData(ResourceStrings.dr(664)) != null) {
+								string dataFolder = AppDomain.CurrentDomain.GetData(ResourceStrings.dr(664)).ToString();
+								if (Directory.Exists(dataFolder)) folders.Add(dataFolder + ResourceStrings.dr(72));
 							}
 						} catch {
 						}
 						string pattern = settings.LicenseFileName;
-						if (pattern != null && pattern.Contains(ResourceStrings.Get(72))) {
+						if (pattern != null && pattern.Contains(ResourceStrings.dr(72))) {
 							try {
-								int separator = pattern.LastIndexOf(ResourceStrings.Get(72));
+								int separator = pattern.LastIndexOf(ResourceStrings.dr(72));
 								if (separator > 0) {
 									string folder = pattern.Substring(0, separator);
-									folder = folder.Replace(ResourceStrings.Get(644), Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData)).Replace(ResourceStrings.Get(648), Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
-									folder = folder.Replace(ResourceStrings.Get(656), Environment.GetFolderPath(Environment.SpecialFolder.Personal));
-									folder = folder.Replace(ResourceStrings.Get(652), Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
-									string marker = ResourceStrings.Get(640);
+									folder = folder.Replace(ResourceStrings.dr(644), Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData)).Replace(ResourceStrings.dr(648), Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
+									folder = folder.Replace(ResourceStrings.dr(656), Environment.GetFolderPath(Environment.SpecialFolder.Personal));
+									folder = folder.Replace(ResourceStrings.dr(652), Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
+									string marker = ResourceStrings.dr(640);
 									if (folder.Contains(marker)) folder = folder.Replace(marker, Path.GetDirectoryName(ownerType.Assembly.Location));
 									folders.Add(folder);
 								}
@@ -1038,7 +1042,7 @@ namespace Licensing {
 												if (fileLicense.AllowOffline && context != null && context.UsageMode == LicenseUsageMode.Runtime) fileLicense.AllowExtension = false;
 												if (fileLicense.AllowExtension) {
 													bool hardwareFlag = false;
-													if (!CheckHardware(fileLicense.MaxActivations, fileLicense, ref hardwareFlag, ref hardwareFlag, ref hardwareFlag, ref hardwareFlag, ref hardwareFlag, ref hardwareFlag)) {
+													if (!ValidateKeyPattern(fileLicense.MaxActivations, fileLicense, ref hardwareFlag, ref hardwareFlag, ref hardwareFlag, ref hardwareFlag, ref hardwareFlag, ref hardwareFlag)) {
 														LicenseRuntime.GetInstance().SetFileStatus(LicenseError.HardwareMismatch);
 														accepted = false;
 														hardwareFailed = true;
@@ -1067,7 +1071,7 @@ namespace Licensing {
 															string entryValue = entries.Value.ToString();
 															if (entryKey == LicenseConstants.FieldKeyLp) {
 																string ownerValue = GetAssemblyAttribute(ownerType.Assembly, Type.GetTypeFromHandle(TypeHandles.Resolve(16777456)));
-																if (entryValue.Contains(ResourceStrings.Get(628))) entryValue = entryValue.Substring(0, entryValue.IndexOf(ResourceStrings.Get(628)));
+																if (entryValue.Contains(ResourceStrings.dr(628))) entryValue = entryValue.Substring(0, entryValue.IndexOf(ResourceStrings.dr(628)));
 																if (ownerValue.IndexOf(entryValue) != 0) matches = false;
 															} else if (entryKey == LicenseConstants.FieldKeyLq) {
 																if (GetAssemblyAttribute(loaded[index], Type.GetTypeFromHandle(TypeHandles.Resolve(16777233))) != entryValue) matches = false;
@@ -1099,8 +1103,8 @@ namespace Licensing {
 													bool confirmed = false;
 													if (fileLicense.ShowExpiryWarning) {
 														string reply = "";
-														confirmed = ValidateWithService(SecretKey, InitVector, fileLicense, settings, ref error, false, true, out reply, SecurityMode.None, null);
-													} else confirmed = ValidateWithServer(SecretKey, InitVector, fileRaw, fileLicense, settings, ref error, false);
+														confirmed = TryActivateOverService(SecretKey, InitVector, fileLicense, settings, ref error, false, true, out reply, SecurityMode.None, null);
+													} else confirmed = TryActivateLocal(SecretKey, InitVector, fileRaw, fileLicense, settings, ref error, false);
 													if (!confirmed) {
 														LicenseRuntime.GetInstance().SetFileStatus(error);
 														serverError = error;
@@ -1195,7 +1199,7 @@ namespace Licensing {
 
 			bool licenseApplied = false;
 			bool restricted = true;
-			if (saveUsage) SaveData(ref usage, type, true, null);
+			if (saveUsage) SaveLicense(ref usage, type, true, null);
 			if (license != null) {
 				try {
 					if (license.AllowUpgrade) KeyPrefix = license.SupportUrl; else KeyPrefix = LicenseText;
@@ -1262,7 +1266,7 @@ namespace Licensing {
 					settings.AllowTrial = false;
 					settings.PurchaseUrl = "";
 					settings.ShowNag = false;
-					settings.ProductName = ResourceStrings.Get(632);
+					settings.ProductName = ResourceStrings.dr(632);
 					settings.ProductVersion = string.Empty;
 					settings.ShowExpiryWarning = false;
 					settings.MaxActivations = 0;
@@ -1270,7 +1274,7 @@ namespace Licensing {
 				} catch {
 				}
 				if (!settings.AllowShare) {
-					if (IsLicensed) TimerHost.ActiveTimer = new System.Threading.Timer(new System.Threading.TimerCallback(new TimerHost().OnTick), null, LicenseLevel, 30000);
+					if (IsLicensed) TimerHost.ReminderTimer = new System.Threading.Timer(new System.Threading.TimerCallback(new TimerHost().RemindRestart), null, LicenseLevel, 30000);
 					if (settings.AllowWebAccess) {
 						string message = settings.ContactCity;
 						try {
@@ -1410,11 +1414,11 @@ namespace Licensing {
 					BuildLicenseKey(true);
 					if (KeyPrefix != null && KeyPrefix.Length > 0) {
 						usage = null;
-						ReadRegistryData(ref usage, LicenseConstants.FieldKeyLj, true);
-						ReadStoreData(ref usage, type, null);
-						ReadFileData(ref usage, LicenseConstants.FieldKeyLm, true);
-						ReadRegistryData(ref usage, LicenseConstants.FieldKeyLl, true);
-						ReadFileData(ref usage, LicenseConstants.FieldKeyLn, true);
+						LoadStoredLicense(ref usage, LicenseConstants.FieldKeyLj, true);
+						LoadFromFiles(ref usage, type, null);
+						LoadFromAppData(ref usage, LicenseConstants.FieldKeyLm, true);
+						LoadStoredLicense(ref usage, LicenseConstants.FieldKeyLl, true);
+						LoadFromAppData(ref usage, LicenseConstants.FieldKeyLn, true);
 					}
 					if (usage == null) usage = new LicenseData();
 				} catch {
@@ -1477,7 +1481,7 @@ namespace Licensing {
 					LicenseRuntime.GetInstance().SetUsedExecutions(usage.Edition);
 					LicenseRuntime.GetInstance().SetUsedDays(usage.Level);
 					LicenseRuntime.GetInstance().SetUsedGlobalTime(usage.Seats);
-					SaveData(ref usage, type, true, null);
+					SaveLicense(ref usage, type, true, null);
 				} catch {
 				}
 				try {

@@ -43,12 +43,12 @@ namespace Licensing
 				{
 					return ((AssemblyTrademarkAttribute[])value.GetCustomAttributes(attributeType, inherit: false))[0].Trademark.ToString();
 				}
-				if (attributeType == Type.GetTypeFromHandle(TypeHandles.e53w34m968awCm9P85taUZe(16777456)))
+				if (attributeType == Type.GetTypeFromHandle(TypeHandles.Resolve(16777456)))
 				{
 					return value.GetName().Version.ToString().Replace(ResourceStrings.dr(672), "")
 						.Replace(ResourceStrings.dr(676), "");
 				}
-				if (attributeType == Type.GetTypeFromHandle(TypeHandles.e53w34m968awCm9P85taUZe(16777405)))
+				if (attributeType == Type.GetTypeFromHandle(TypeHandles.Resolve(16777405)))
 				{
 					return value.GetName().Name;
 				}

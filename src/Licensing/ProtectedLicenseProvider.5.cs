@@ -8,84 +8,15 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
+using Utilities;
 
 namespace Licensing;
 
 /// <summary>
 /// Класс лицензии
 /// </summary>
-[DesignTimeVisible(false)]
 internal partial class ProtectedLicenseProvider : LicenseProvider
 {
-  /// <summary>
-  /// Префикс, добавляемый к данным перед шифрованием ключа
-  /// </summary>
-  internal static string? KeyPrefix;
-  /// <summary>
-  /// Ключ ПК
-  /// </summary>
-  private static string? cachedSystemId;
-  /// <summary>
-  /// Последний построенный ключ лицензии
-  /// </summary>
-  internal static string? LastKey;
-  /// <summary>
-  /// Цифровой ключ ПК
-  /// </summary>
-  internal static string? LicenseHint;
-  /// <summary>
-  /// Кэшированное значение, полученное через WMI
-  /// </summary>
-  private static string? cachedBiosSerial;
-  /// <summary>
-  /// Признак того, что значение уже запрошено
-  /// </summary>
-  private static bool biosQueried;
-  /// <summary>
-  /// Кэшированное значение, полученное через WMI
-  /// </summary>
-  private static string? cachedProcessorIds;
-  /// <summary>
-  /// Признак того, что значение уже запрошено
-  /// </summary>
-  private static bool processorQueried;
-  /// <summary>
-  /// Кэшированное значение, полученное через WMI
-  /// </summary>
-  private static string? cachedDiskSerial;
-  /// <summary>
-  /// Признак того, что значение уже запрошено
-  /// </summary>
-  private static bool diskQueried;
-  /// <summary>
-  /// Значение ключа ПК по MAC-адресу
-  /// </summary>
-  private static string? cachedMacAddress;
-  /// <summary>
-  /// Признак того, что MAC-адрес уже запрошен
-  /// </summary>
-  private static bool editionSet;
-  /// <summary>
-  /// Хэши MAC-адресов сетевых адаптеров ПК
-  /// </summary>
-  private static System.Collections.Hashtable? knownHashes;
-  /// <summary>
-  /// Кэшированное значение, полученное через WMI
-  /// </summary>
-  private static string? cachedBoardId;
-  /// <summary>
-  /// Признак того, что значение уже запрошено
-  /// </summary>
-  private static bool boardIdQueried;
-  /// <summary>
-  /// Кэшированное значение, полученное через WMI
-  /// </summary>
-  private static string? cachedBoardUuid;
-  /// <summary>
-  /// Признак того, что значение уже запрошено
-  /// </summary>
-  private static bool boardUuidQueried;
-
   private static readonly byte[] CipherKey = Encoding.ASCII.GetBytes("KEY_PLACEHOLDER_0123456789ABCDEF");
   private static readonly byte[] CipherIv = Encoding.ASCII.GetBytes("IV_PLACEHOLDER01");
 
@@ -106,7 +37,7 @@ internal partial class ProtectedLicenseProvider : LicenseProvider
   [MethodImpl(MethodImplOptions.NoInlining)]
   internal static string EncryptAndEncode(string e)
   {
-    SymmetricAlgorithm algorithm = ResourceStrings.dm();
+    SymmetricAlgorithm algorithm = ResourceStrings.CreateCipher();
     algorithm.Mode = CipherMode.CBC;
     // Key and IV are fixed, so the same input always gives the same output. The fingerprint keys
     // depend on this.

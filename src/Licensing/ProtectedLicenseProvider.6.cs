@@ -10,6 +10,7 @@ using System.Management;
 using Autodesk.AutoCAD.Geometry;
 using System.Text;
 using System.Collections.Generic;
+using Utilities;
 
 namespace Licensing
 {
@@ -472,7 +473,7 @@ namespace Licensing
 				// Base64 decoding and decryption run outside the try. Bad input or a wrong key or
 				// IV throws to the caller instead of returning false.
 				byte[] rgbBuffer = Convert.FromBase64String(text);
-				SymmetricAlgorithm symmetricAlgorithm = ResourceStrings.dm();
+				SymmetricAlgorithm symmetricAlgorithm = ResourceStrings.CreateCipher();
 				// CBC mode must match Serialize, since the same algorithm from dm() is used in
 				// both directions.
 				symmetricAlgorithm.Mode = CipherMode.CBC;
@@ -615,7 +616,7 @@ namespace Licensing
 				this.AppendField(ProtectedLicenseProvider.LicenseConstants.KeyNk);
 				this.AppendValue(this.ContactEmail);
 				byte[] bytes = Encoding.Unicode.GetBytes(this.serializedPayload);
-				SymmetricAlgorithm symmetricAlgorithm = ResourceStrings.dm();
+				SymmetricAlgorithm symmetricAlgorithm = ResourceStrings.CreateCipher();
 				symmetricAlgorithm.Mode = CipherMode.CBC;
 				ICryptoTransform transform = symmetricAlgorithm.CreateEncryptor(array, array2);
 				MemoryStream memoryStream = new MemoryStream();

@@ -3,6 +3,11 @@ using System.ComponentModel;
 using System.Security.Cryptography;
 using System.Runtime.CompilerServices;
 using System.IO;
+using System.Globalization;
+using System.Reflection;
+using System.Text;
+using Resources;
+using Utilities;
 
 namespace Licensing
 {
@@ -10,6 +15,32 @@ namespace Licensing
 	{
 		internal partial class LicenseData2
 		{
+			/// <summary>
+			/// Reads the signed data part of a licence file that ValidateLicenseFile has checked:
+			/// pairs of sized chunks, a name and its value in UTF-8. A name of a field of this
+			/// class sets that field; any other name goes to ValidationCache.
+			/// </summary>
+			internal bool Load(byte[] e)
+			{
+				try
+				{
+					int index = 4 + BitConverter.ToInt32(e, 0);
+					while (index < e.Length)
+					{
+						string name = Encoding.UTF8.GetString(ReadSizedChunk(ref index, e));
+						string value = Encoding.UTF8.GetString(ReadSizedChunk(ref index, e));
+						FieldInfo field = typeof(LicenseData2).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
+						if (field == null) ValidationCache[name] = value;
+						else field.SetValue(this, Convert.ChangeType(value, field.FieldType, CultureInfo.InvariantCulture));
+					}
+					return true;
+				}
+				catch
+				{
+					return false;
+				}
+			}
+
 			/// <summary>
 			/// Any exception anywhere in this method rejects the license by returning false.
 			/// </summary>
@@ -24,7 +55,7 @@ namespace Licensing
 					{
 						try
 						{
-							BinaryReader l = new BinaryReader(Type.GetTypeFromHandle(TypeHandles.e53w34m968awCm9P85taUZe(33554462)).Assembly.GetManifestResourceStream(ResourceStrings.dr(1088))) { BaseStream = { Position = 0 } };
+							BinaryReader l = new BinaryReader(Type.GetTypeFromHandle(TypeHandles.Resolve(33554462)).Assembly.GetManifestResourceStream(ResourceStrings.dr(1088))) { BaseStream = { Position = 0 } };
 							byte[] s = l.ReadBytes((int)l.BaseStream.Length);
 							byte[] Key = new byte[] {
 								0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,
@@ -36,7 +67,7 @@ namespace Licensing
 								0x00,0x00,0x00,0x00,
 								0x00,0x00,0x00,0x00
 							};
-							SymmetricAlgorithm mSymmetricAlgorithm = ResourceStrings.dm();
+							SymmetricAlgorithm mSymmetricAlgorithm = ResourceStrings.CreateCipher();
 							mSymmetricAlgorithm.Mode = CipherMode.CBC;
 							ICryptoTransform transform = mSymmetricAlgorithm.CreateDecryptor(Key, IV);
 							MemoryStream ms = new MemoryStream();

@@ -5,6 +5,9 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Text;
+using ProtectionRuntime;
+using Resources;
+using Utilities;
 namespace Licensing
 {
 	[DesignTimeVisible(false)]
@@ -46,7 +49,7 @@ namespace Licensing
 		private static bool isPending;
 		internal static bool IsLicensed;
 		internal static int LicenseLevel;
-		internal static ProtectedLicenseProvider.LicenseData CurrentState;
+		internal static ProtectedLicenseProvider.LicenseData2 CurrentState;
 		private static string lastError;
 		internal static string LastKey;
 		internal static string LicenseHint;
@@ -129,7 +132,7 @@ namespace Licensing
 				// never overlap.
 				lock (ProtectedLicenseProvider.SyncRoot)
 				{
-					new ProtectedLicenseProvider().ResolveLicense(null, Type.GetTypeFromHandle(TypeHandles.GetTypeHandle(33554469)), true, true, false, false, false, string.Empty, string.Empty, null, false, false, false);
+					new ProtectedLicenseProvider().ResolveLicense(null, Type.GetTypeFromHandle(TypeHandles.Resolve(33554469)), true, true, false, false, false, string.Empty, string.Empty, null, false, false, false);
 					LicenseRuntime.OnLicenseResolved();
 				}
 			}
@@ -217,7 +220,7 @@ namespace Licensing
 		internal static string GetLicenseFilePath(string e)
 		{
 			string text = ProtectedLicenseProvider.GetLicenseDirectory(LicenseManager.CurrentContext);
-			return string.Format(ResourceStrings.GetString(584), text, Type.GetTypeFromHandle(TypeHandles.GetTypeHandle(33554461)).Assembly.GetName().Name + ResourceStrings.GetString(588) + e);
+			return string.Format(ResourceStrings.dr(584), text, Type.GetTypeFromHandle(TypeHandles.Resolve(33554461)).Assembly.GetName().Name + ResourceStrings.dr(588) + e);
 		}
 		/// <summary>
 		/// This shares the name suffix with the license file and differs only by its format string,
@@ -226,7 +229,7 @@ namespace Licensing
 		internal static string GetLicenseCachePath(string e)
 		{
 			string text = ProtectedLicenseProvider.GetLicenseDirectory(LicenseManager.CurrentContext);
-			return string.Format(ResourceStrings.GetString(592), text, Type.GetTypeFromHandle(TypeHandles.GetTypeHandle(33554461)).Assembly.GetName().Name + ResourceStrings.GetString(588) + e);
+			return string.Format(ResourceStrings.dr(592), text, Type.GetTypeFromHandle(TypeHandles.Resolve(33554461)).Assembly.GetName().Name + ResourceStrings.dr(588) + e);
 		}
 		/// <summary>
 		/// This uses the same file name as GetLicenseFilePath but places it in the user's temp
@@ -234,7 +237,7 @@ namespace Licensing
 		/// </summary>
 		internal static string GetTempLicensePath(string e)
 		{
-			return string.Format(ResourceStrings.GetString(584), Path.GetTempPath(), Type.GetTypeFromHandle(TypeHandles.GetTypeHandle(33554461)).Assembly.GetName().Name + ResourceStrings.GetString(588) + e);
+			return string.Format(ResourceStrings.dr(584), Path.GetTempPath(), Type.GetTypeFromHandle(TypeHandles.Resolve(33554461)).Assembly.GetName().Name + ResourceStrings.dr(588) + e);
 		}
 		/// <summary>
 		/// Null and empty input both give an empty string, and no hash is computed for them.
@@ -247,7 +250,7 @@ namespace Licensing
 			}
 			// Encoding.Default is the machine's ANSI code page, so text outside ASCII can hash
 			// differently on machines with other regional settings.
-			return BitConverter.ToString(ResourceStrings.ComputeHash(Encoding.Default.GetBytes(e))).Replace(ResourceStrings.GetString(352), "");
+			return BitConverter.ToString(ResourceStrings.dn(Encoding.Default.GetBytes(e))).Replace(ResourceStrings.dr(352), "");
 		}
 		internal static string GetLicenseDirectory(LicenseContext e)
 		{
@@ -256,26 +259,26 @@ namespace Licensing
 			// reports takes precedence over the runtime location.
 			if (e != null)
 			{
-				System.ComponentModel.Design.ITypeResolutionService typeResolutionService = (System.ComponentModel.Design.ITypeResolutionService)e.GetService(Type.GetTypeFromHandle(TypeHandles.GetTypeHandle(16777429)));
+				System.ComponentModel.Design.ITypeResolutionService typeResolutionService = (System.ComponentModel.Design.ITypeResolutionService)e.GetService(Type.GetTypeFromHandle(TypeHandles.Resolve(16777429)));
 				if (typeResolutionService != null)
 				{
-					text = Path.GetDirectoryName(typeResolutionService.GetPathOfAssembly(Type.GetTypeFromHandle(TypeHandles.GetTypeHandle(33554461)).Assembly.GetName()));
+					text = Path.GetDirectoryName(typeResolutionService.GetPathOfAssembly(Type.GetTypeFromHandle(TypeHandles.Resolve(33554461)).Assembly.GetName()));
 				}
 			}
 			if (text != null)
 			{
 				return text;
 			}
-			text = Type.GetTypeFromHandle(TypeHandles.GetTypeHandle(33554461)).Assembly.CodeBase;
+			text = Type.GetTypeFromHandle(TypeHandles.Resolve(33554461)).Assembly.CodeBase;
 			// If CodeBase does not start with the expected prefix, the module's file path is used
 			// instead.
-			if (text.StartsWith(ResourceStrings.GetString(596)))
+			if (text.StartsWith(ResourceStrings.dr(596)))
 			{
-				text = text.Replace(ResourceStrings.GetString(596), "");
+				text = text.Replace(ResourceStrings.dr(596), "");
 			}
 			else
 			{
-				text = Type.GetTypeFromHandle(TypeHandles.GetTypeHandle(33554461)).Module.FullyQualifiedName;
+				text = Type.GetTypeFromHandle(TypeHandles.Resolve(33554461)).Module.FullyQualifiedName;
 			}
 			return Path.GetDirectoryName(text);
 		}
@@ -317,7 +320,7 @@ namespace Licensing
 		{
 			if (e < 0)
 			{
-				throw new Exception(ResourceStrings.GetString(600) + e.ToString() + ResourceStrings.GetString(604));
+				throw new Exception(ResourceStrings.dr(600) + e.ToString() + ResourceStrings.dr(604));
 			}
 			uint num = this.rngStateA ^ this.rngStateA << 11;
 			this.rngStateA = this.rngStateB;
@@ -342,7 +345,7 @@ namespace Licensing
 			// When e equals s the span is 0, and the result is always e.
 			if (e > s)
 			{
-				throw new Exception(ResourceStrings.GetString(608));
+				throw new Exception(ResourceStrings.dr(608));
 			}
 			uint num = this.rngStateA ^ this.rngStateA << 11;
 			this.rngStateA = this.rngStateB;
@@ -455,18 +458,8 @@ namespace Licensing
 		internal static extern bool TerminateProcess(IntPtr p0, int p1);
 		[DllImport("kernel32.dll", EntryPoint = "GetCurrentProcess", CharSet = CharSet.Ansi, SetLastError = true)]
 		internal static extern IntPtr GetCurrentProcess();
-		[DllImport("kernel32", EntryPoint = "GetFileSize", SetLastError = true)]
-		private static extern uint GetFileSize(uint p0, IntPtr p1);
-		[DllImport("kernel32", EntryPoint = "ReadFile", SetLastError = true)]
-		private static extern uint ReadFile(uint p0, byte[] p1, uint p2, ref uint p3, IntPtr p4);
-		[DllImport("kernel32", EntryPoint = "CreateFile", SetLastError = true)]
-		private static extern uint CreateFile(string p0, uint p1, uint p2, IntPtr p3, uint p4, uint p5, IntPtr p6);
 		[DllImport("kernel32.dll", EntryPoint = "CreateFile")]
 		private static extern IntPtr CreateFileRaw(string p0, uint p1, int p2, IntPtr p3, int p4, int p5, IntPtr p6);
-		[DllImport("kernel32.dll", EntryPoint = "WriteFile", SetLastError = true)]
-		private static extern bool WriteFile(uint p0, byte[] p1, uint p2, ref uint p3, IntPtr p4);
-		[DllImport("kernel32.dll", EntryPoint = "CloseHandle", SetLastError = true)]
-		private static extern bool CloseHandle(uint p0);
 		[DllImport("iphlpapi.dll", EntryPoint = "GetAdaptersInfo", CharSet = CharSet.Ansi)]
 		internal static extern int GetAdaptersInfo(IntPtr p0, ref long p1);
 	}
