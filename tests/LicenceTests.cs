@@ -29,7 +29,7 @@ namespace BELTENIA.Tests
             Assert.StartsWith("&#system;-X", key);
             Assert.EndsWith("&#system;Y", key);
             Assert.Equal(new[] { 9, 14, 19, 24 }, Enumerable.Range(0, key.Length).Where(i => key[i] == '-'));
-            Assert.Matches("^[0-9A-F]{32}$", key.Substring(11, 35).Replace("-", "").Replace("&#system;Y", ""));
+            Assert.Matches("^[0-9A-F]{32}$", key.Substring(11, 35).Replace("-", ""));
             Assert.Equal(key, ProtectedLicenseProvider.BuildLicenseKey(false));
         }
 

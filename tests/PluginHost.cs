@@ -49,9 +49,10 @@ namespace BELTENIA.Tests
         }
 
         /// <summary>
-        /// Acts on the dialog of type T once it shows, from inside its modal loop.
+        /// Acts on the dialog of type T once it shows, from inside its modal loop; the handler
+        /// comes back, for a test that must remove it when no dialog shows.
         /// </summary>
-        internal static void WhenShown<T>(Action<T> action) where T : Form
+        internal static EventHandler WhenShown<T>(Action<T> action) where T : Form
         {
             EventHandler idle = null;
             idle = (sender, e) =>
@@ -62,6 +63,7 @@ namespace BELTENIA.Tests
                 action(form);
             };
             System.Windows.Forms.Application.Idle += idle;
+            return idle;
         }
 
         /// <summary>

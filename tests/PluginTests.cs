@@ -71,7 +71,11 @@ namespace BELTENIA.Tests
         public void WenZi_Tc_ReturnsAtTheLicenceGateAndAddsNothing()
         {
             int before = ModelSpaceCount();
+            bool shown = false;
+            EventHandler closeDialog = PluginHost.WhenShown<WenZi>(form => { shown = true; form.Close(); });
             string output = PluginHost.Run("WenZi_Tc", "5,5\n");
+            System.Windows.Forms.Application.Idle -= closeDialog;
+            Assert.False(shown);
             Assert.Equal(before, ModelSpaceCount());
             Assert.DoesNotContain("0100700010000105", output);
         }
