@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Autodesk.AutoCAD;
 using Autodesk.AutoCAD.ApplicationServices;
@@ -22,6 +23,15 @@ namespace BELTENIA.Tests
         {
             _ = PluginHost.StartOutput;
         }
+
+        [DllImport("libX11")]
+        private static extern IntPtr XOpenDisplay(IntPtr displayName);
+
+        [DllImport("libX11")]
+        private static extern int XSetInputFocus(IntPtr display, IntPtr window, int revertTo, IntPtr time);
+
+        [DllImport("libX11")]
+        private static extern int XCloseDisplay(IntPtr display);
 
         private static Document Doc => AcApplication.DocumentManager.MdiActiveDocument;
 
@@ -50,7 +60,12 @@ namespace BELTENIA.Tests
             Comm.ShuRuFa_CommandShow = 0;
             Action<InputMethodSettingsForm> edit = form =>
             {
-                form.Controls.OfType<TextBox>().First().Text = "line" + Environment.NewLine + " mtext ";
+                // Keys go to the window with X's input focus, which Xvfb, having no window manager, gives to none.
+                IntPtr display = XOpenDisplay(IntPtr.Zero);
+                XSetInputFocus(display, form.Handle, 0, IntPtr.Zero);
+                XCloseDisplay(display);
+                form.Controls.OfType<TextBox>().First().Focus();
+                SendKeys.SendWait("line{ENTER}{ENTER} mtext ");
                 form.Controls.OfType<CheckBox>().First().Checked = true;
             };
 

@@ -88,6 +88,7 @@ namespace BELTENIA
             foreach (TextBox textBox in new[] { this.textBoxAdditional2CN, this.textBoxDefault2CN, this.textBoxDefault2EN })
             {
                 textBox.Multiline = true;
+                textBox.AcceptsReturn = true;
                 textBox.ScrollBars = System.Windows.Forms.ScrollBars.Vertical;
                 textBox.Size = new System.Drawing.Size(140, 200);
             }
