@@ -50,6 +50,11 @@ namespace BELTENIA.Tests
             Environment.SetEnvironmentVariable("PATH", Comm.ProgramPath + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
             using (WenZi wenZi = new WenZi()) PluginHost.Raise(wenZi, "OnClick", EventArgs.Empty);
             Assert.Equal(new[] { "560", "564" }, File.ReadAllLines(reg));
+
+            // A longer file left from before is replaced whole, not overwritten only at its start.
+            File.WriteAllLines(reg, new[] { "old 1", "old 2", "old 3" });
+            using (WenZi wenZi = new WenZi()) PluginHost.Raise(wenZi, "OnClick", EventArgs.Empty);
+            Assert.Equal(new[] { "560", "564" }, File.ReadAllLines(reg));
         }
 
         [Fact]

@@ -120,9 +120,12 @@ namespace BELTENIA
                     PromptPointOptions pPtOpts = new PromptPointOptions(DrawingPublic_HelpUnits.GetString("0100700010000103"));
                     PromptPointResult pPtRes = doc.Editor.GetPoint(pPtOpts);
                     // Returning inside try still runs finally, so the transaction is disposed
-                    // without a commit.
+                    // without a commit; the flag is cleared first, as at the end of the command.
                     if (pPtRes.Status == PromptStatus.Cancel)
+                    {
+                        Comm.wzkWenZi_State = false;
                         return;
+                    }
                     wzk_Pt = pPtRes.Value;
 
                     ObjectId nDimGroupId = ObjectId.Null;

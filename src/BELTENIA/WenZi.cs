@@ -32,8 +32,9 @@ namespace BELTENIA
         }
 
         /// <summary>
-        /// This handler is attached to both the form (KeyPreview is on) and the text box. Other
-        /// keys, including Enter's newline in the multiline box, fall through unhandled.
+        /// This handler is attached to both the form (KeyPreview is on) and the text box; F1 is
+        /// marked handled in the form's pass, so the text box's pass does not start regedit again.
+        /// Other keys, including Enter's newline in the multiline box, fall through unhandled.
         /// </summary>
         private void FormWenZi_KeyDown(object sender, KeyEventArgs e)
         {
@@ -63,19 +64,20 @@ namespace BELTENIA
                         sm.WriteLine(ResourceStrings.dr(564));
                         sm.Close();
                         fs.Close();
-                        System.Diagnostics.Process.Start("regedit", Comm.ProgramPath + "ToHelp.reg");
+                        System.Diagnostics.Process.Start("regedit", "\"" + Comm.ProgramPath + "ToHelp.reg\"");
                     }
                     else
                     {
                         System.IO.FileStream fs = null;
-                        fs = new System.IO.FileStream(Comm.ProgramPath + "ToHelp.reg", System.IO.FileMode.Open, System.IO.FileAccess.Write);
+                        fs = new System.IO.FileStream(Comm.ProgramPath + "ToHelp.reg", System.IO.FileMode.Create, System.IO.FileAccess.Write);
                         System.IO.StreamWriter sm = new System.IO.StreamWriter(fs);
                         sm.WriteLine(ResourceStrings.dr(560));
                         sm.WriteLine(ResourceStrings.dr(564));
                         sm.Close();
                         fs.Close();
-                        System.Diagnostics.Process.Start("regedit", Comm.ProgramPath + "ToHelp.reg");
+                        System.Diagnostics.Process.Start("regedit", "\"" + Comm.ProgramPath + "ToHelp.reg\"");
                     }
+                    e.Handled = true;
                 }
             }
         }
@@ -114,18 +116,18 @@ namespace BELTENIA
                 sm.WriteLine(ResourceStrings.dr(564));
                 sm.Close();
                 fs.Close();
-                System.Diagnostics.Process.Start("regedit", Comm.ProgramPath + "ToHelp.reg");
+                System.Diagnostics.Process.Start("regedit", "\"" + Comm.ProgramPath + "ToHelp.reg\"");
             }
             else
             {
                 FileStream fs = null;
-                fs = new System.IO.FileStream(Comm.ProgramPath + "ToHelp.reg", System.IO.FileMode.Open, System.IO.FileAccess.Write);
+                fs = new System.IO.FileStream(Comm.ProgramPath + "ToHelp.reg", System.IO.FileMode.Create, System.IO.FileAccess.Write);
                 System.IO.StreamWriter sm = new System.IO.StreamWriter(fs);
                 sm.WriteLine(ResourceStrings.dr(560));
                 sm.WriteLine(ResourceStrings.dr(564));
                 sm.Close();
                 fs.Close();
-                System.Diagnostics.Process.Start("regedit", Comm.ProgramPath + "ToHelp.reg");
+                System.Diagnostics.Process.Start("regedit", "\"" + Comm.ProgramPath + "ToHelp.reg\"");
             }
         }
     }
