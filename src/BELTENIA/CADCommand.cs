@@ -128,8 +128,7 @@ namespace BELTENIA
                     }
                     wzk_Pt = pPtRes.Value;
 
-                    ObjectId nDimGroupId = ObjectId.Null;
-                    nDimGroupId = ExtDatabase.AddDBText(db, Comm.wzkWenZi_InPutText, DrawingPublic_HelpUnits.GetString("0100700010000104"), 300, AttachmentPoint.BottomLeft, 0, 0, wzk_Pt, eTextStyleName.Standard.ToString(), 0.7);
+                    ExtDatabase.AddDBText(db, Comm.wzkWenZi_InPutText, DrawingPublic_HelpUnits.GetString("0100700010000104"), 300, AttachmentPoint.BottomLeft, 0, 0, wzk_Pt, eTextStyleName.Standard.ToString(), 0.7);
                     #endregion
                 }
                 //提交事务处理

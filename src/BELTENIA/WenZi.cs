@@ -57,8 +57,7 @@ namespace BELTENIA
                     // importing it.
                     if (!System.IO.File.Exists(Comm.ProgramPath + "ToHelp.reg"))
                     {
-                        System.IO.FileStream fs = null;
-                        fs = new System.IO.FileStream(Comm.ProgramPath + "ToHelp.reg", System.IO.FileMode.Create, System.IO.FileAccess.Write);
+                        System.IO.FileStream fs = new System.IO.FileStream(Comm.ProgramPath + "ToHelp.reg", System.IO.FileMode.Create, System.IO.FileAccess.Write);
                         System.IO.StreamWriter sm = new System.IO.StreamWriter(fs);
                         sm.WriteLine(ResourceStrings.dr(560));
                         sm.WriteLine(ResourceStrings.dr(564));
@@ -68,8 +67,7 @@ namespace BELTENIA
                     }
                     else
                     {
-                        System.IO.FileStream fs = null;
-                        fs = new System.IO.FileStream(Comm.ProgramPath + "ToHelp.reg", System.IO.FileMode.Create, System.IO.FileAccess.Write);
+                        System.IO.FileStream fs = new System.IO.FileStream(Comm.ProgramPath + "ToHelp.reg", System.IO.FileMode.Create, System.IO.FileAccess.Write);
                         System.IO.StreamWriter sm = new System.IO.StreamWriter(fs);
                         sm.WriteLine(ResourceStrings.dr(560));
                         sm.WriteLine(ResourceStrings.dr(564));
@@ -109,8 +107,7 @@ namespace BELTENIA
             if (ResourceStrings.dp(88)) return;
             if (!System.IO.File.Exists(Comm.ProgramPath + "ToHelp.reg"))
             {
-                System.IO.FileStream fs = null;
-                fs = new System.IO.FileStream(Comm.ProgramPath + "ToHelp.reg", System.IO.FileMode.Create, System.IO.FileAccess.Write);
+                System.IO.FileStream fs = new System.IO.FileStream(Comm.ProgramPath + "ToHelp.reg", System.IO.FileMode.Create, System.IO.FileAccess.Write);
                 System.IO.StreamWriter sm = new System.IO.StreamWriter(fs);
                 sm.WriteLine(ResourceStrings.dr(560));
                 sm.WriteLine(ResourceStrings.dr(564));
@@ -120,8 +117,7 @@ namespace BELTENIA
             }
             else
             {
-                FileStream fs = null;
-                fs = new System.IO.FileStream(Comm.ProgramPath + "ToHelp.reg", System.IO.FileMode.Create, System.IO.FileAccess.Write);
+                FileStream fs = new System.IO.FileStream(Comm.ProgramPath + "ToHelp.reg", System.IO.FileMode.Create, System.IO.FileAccess.Write);
                 System.IO.StreamWriter sm = new System.IO.StreamWriter(fs);
                 sm.WriteLine(ResourceStrings.dr(560));
                 sm.WriteLine(ResourceStrings.dr(564));
